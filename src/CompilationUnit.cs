@@ -1,0 +1,21 @@
+using Microsoft.CodeAnalysis;
+
+namespace Galveto.MessagePack.SourceGenerators;
+
+/// <summary>
+/// Tells whether a unit reads or writes data.
+/// </summary>
+public enum UnitType
+{
+    Read,
+    Write
+}
+
+/// <summary>
+/// Tells whether a unit is generated in the regular form or with partial.
+/// </summary>
+public enum UnitAction
+{
+    Regular,
+    WithPartial
+}

@@ -1,0 +1,10 @@
+namespace Galveto.MessagePack.SourceGenerators;
+
+/// <summary>
+/// Parameterless record, so every instance equals every other, keeping caching stable.
+/// </summary>
+public sealed record LongTypeInfo() : ITypeInfo
+{
+    public TResult Accept<TVisitor, TResult>(TVisitor visitor) where TVisitor : ITypeInfoVisitor<TResult> =>
+        visitor.VisitLong(this);
+}
