@@ -7,8 +7,8 @@ namespace Galveto.MessagePack.SourceGenerators;
 /// </summary>
 public enum UnitType
 {
-    Read,
-    Write
+    Read = 1,
+    Write = 2
 }
 
 /// <summary>

@@ -13,11 +13,11 @@ using Microsoft.CodeAnalysis.Text;
 using Galveto.MessagePack.SourceGenerators.Generators;
 using KeyValuePair = System.Collections.Generic.KeyValuePair<
 	Microsoft.CodeAnalysis.INamedTypeSymbol,
-	(System.Collections.Immutable.ImmutableHashSet<Unit>,
+	(System.Collections.Immutable.ImmutableHashSet<Galveto.MessagePack.SourceGenerators.Unit>,
 	 Microsoft.CodeAnalysis.SemanticModel)>;
 using GeneratingPair = System.Collections.Generic.KeyValuePair<
-	EquatableTypeSymbol,
-	Target>;
+	Galveto.MessagePack.SourceGenerators.EquatableTypeSymbol,
+	Galveto.MessagePack.SourceGenerators.Target>;
 
 namespace Galveto.MessagePack.SourceGenerators;
 

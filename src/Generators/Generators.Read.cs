@@ -5,7 +5,7 @@ using System.Collections.Immutable;
 
 namespace Galveto.MessagePack.SourceGenerators.Generators
 {
-    public readonly partial struct Read(
+    public readonly partial record struct Read(
         EquatableTypeSymbol type,
         UnitInfo unitInfo,
         UnitAction unitAction,

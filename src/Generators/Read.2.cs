@@ -3,7 +3,7 @@ using System.CodeDom.Compiler;
 
 namespace Galveto.MessagePack.SourceGenerators.Generators;
 
-public readonly partial struct Read : ITypeInfoVisitor<ValueTuple>, IEquatable<Read>
+public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>, IEquatable<Read>
 {
     /// <summary>
     /// Emits a read method whose body cannot compile, so a type that needs this collection kind

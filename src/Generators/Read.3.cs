@@ -4,14 +4,13 @@ using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
-using Galveto.MessagePack.SourceGenerators.InformationForAdditionalFiles;
 using Galveto.MessagePack.SourceGenerators.PropertyTrie;
 
-using static Galveto.MessagePack.SourceGenerators.Generators.MessagePackConstantEncoding;
+using static Galveto.MessagePack.SourceGenerators.Generators.MapMessagePackWriteGenerator;
 
 namespace Galveto.MessagePack.SourceGenerators.Generators;
 
-public readonly partial struct Read : ITypeInfoVisitor<ValueTuple>, IEquatable<Read>
+public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>, IEquatable<Read>
 {
     public ValueTuple VisitClassStruct(ClassStructTypeInfo typeInfo)
     {
@@ -105,7 +104,7 @@ public readonly partial struct Read : ITypeInfoVisitor<ValueTuple>, IEquatable<R
                 writer.WriteEmptyLine();
             }
 
-            WriteObjectInitializer(writer, properties, constructorParameterCount);
+            WriteValueConstruction(writer, properties, constructorParameterCount);
 
             writer.WriteEmptyLine();
             writer.WriteLine($"return;");
@@ -409,7 +408,7 @@ public readonly partial struct Read : ITypeInfoVisitor<ValueTuple>, IEquatable<R
                 }
                 writer.WriteEmptyLine();
 
-                WriteObjectInitializer(writer, properties, constructorParameterCount);
+                WriteValueConstruction(writer, properties, constructorParameterCount);
             }
 
             void WritePropertyTrieNode(IndentedTextWriter writer, IPropertyTrieForLength node)

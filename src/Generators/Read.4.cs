@@ -8,7 +8,7 @@ using Galveto.MessagePack.SourceGenerators.PropertyTrie;
 
 namespace Galveto.MessagePack.SourceGenerators.Generators;
 
-public readonly partial struct Read : ITypeInfoVisitor<ValueTuple>, IEquatable<Read>
+public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>, IEquatable<Read>
 {
     private void FSharpUnionWithSingleCase(int fieldCount, FSharpUnionTypeInfo.Case @case)
     {

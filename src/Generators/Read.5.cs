@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using Galveto.MessagePack.SourceGenerators.PropertyTrie;
+using g = Galveto.MessagePack.SourceGenerators.Generators.MapMessagePackWriteGenerator;
 
 namespace Galveto.MessagePack.SourceGenerators.Generators;
 
@@ -572,7 +573,7 @@ public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>
 
                         using (writer.Indent("{", "},"))
                         {
-                            foreach (var (name, index) in leaf.Values.HashSet.OrderBy(value => value.Name))
+                            foreach (var (name, _, index) in leaf.Values.HashSet.OrderBy(value => value.Name))
                             {
                                 writer.WriteLine($"var name when global::System.MemoryExtensions.SequenceEqual(name, \"{name}\"u8) =>");
 

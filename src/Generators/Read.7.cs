@@ -10,7 +10,7 @@ using Galveto.MessagePack.SourceGenerators.PropertyTrie;
 
 namespace Galveto.MessagePack.SourceGenerators.Generators;
 
-public readonly partial struct Read : ITypeInfoVisitor<ValueTuple>, IEquatable<Read>
+public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>, IEquatable<Read>
 {
 	/// <summary>
 	/// Emits a nested switch expression that maps the bytes in propertyNameBytes to a field index;

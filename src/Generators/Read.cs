@@ -1,10 +1,10 @@
 using System;
 using System.CodeDom.Compiler;
-using static Galveto.MessagePack.SourceGenerators.Generators.IndentedTextWriterExtensions;
+using static Galveto.MessagePack.SourceGenerators.IndentedTextWriterExtensions;
 
 namespace Galveto.MessagePack.SourceGenerators.Generators
 {
-    public readonly partial struct Read : ITypeInfoVisitor<ValueTuple>, IEquatable<Read>
+    public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>, IEquatable<Read>
     {
         public ValueTuple VisitFSharpList(FSharpListTypeInfo typeInfo)
         {

@@ -13,7 +13,7 @@ internal static class TupleMessagePackReadGenerator
     /// <summary>
     /// Adds the two big-endian bytes as separate items, e.g. 258 adds "0x01" and "0x02".
     /// </summary>
-    public static void AddBytesForUInt16(ushort value, List<string> items)
+    public static void AddBytesForUInt16(this ushort value, List<string> items)
     {
         Span<byte> temp = stackalloc byte[2];
         System.Buffers.Binary.BinaryPrimitives.WriteUInt16BigEndian(temp, value);
@@ -24,7 +24,7 @@ internal static class TupleMessagePackReadGenerator
         }
     }
 
-    public static void AddBytesForUInt32(uint value, List<string> items)
+    public static void AddBytesForUInt32(this uint value, List<string> items)
     {
         Span<byte> temp = stackalloc byte[4];
         System.Buffers.Binary.BinaryPrimitives.WriteUInt32BigEndian(temp, value);
@@ -39,7 +39,7 @@ internal static class TupleMessagePackReadGenerator
     /// The fix form ORs the count into the marker, so a length of 0 still produces a "| 0" term
     /// here.
     /// </summary>
-    public static void AddArrayHeaderBytes(int length, List<string> items)
+    public static void AddArrayHeaderBytes(this int length, List<string> items)
     {
         if (length <= 15)
         {
@@ -58,7 +58,7 @@ internal static class TupleMessagePackReadGenerator
         AddBytesForUInt32((uint)length, items);
     }
 
-    public static void AddStrHeaderBytes(int length, List<string> items)
+    public static void AddStrHeaderBytes(this int length, List<string> items)
     {
         // Up to 31 bytes the length fits in the low bits of the marker; beyond that a marker item
         // is followed by 1, 2 or 4 length items.
@@ -86,7 +86,7 @@ internal static class TupleMessagePackReadGenerator
     /// <summary>
     /// Values up to 0x7f are emitted as a single item holding the value itself, with no marker.
     /// </summary>
-    public static void AddUInt32Bytes(uint length, List<string> items)
+    public static void AddUInt32Bytes(this uint length, List<string> items)
     {
         if (length <= 0x7f)
         {
@@ -109,7 +109,7 @@ internal static class TupleMessagePackReadGenerator
         }
     }
 
-    public static void AddBytes(IEnumerable<byte> bytes, List<string> items)
+    public static void AddBytes(this IEnumerable<byte> bytes, List<string> items)
     {
         foreach (var b in bytes)
         {
@@ -122,7 +122,7 @@ internal static class TupleMessagePackReadGenerator
     /// A single item is returned bare so it can stand on its own as an expression; otherwise the
     /// items are wrapped in a collection expression, e.g. "[ a, b ]".
     /// </summary>
-    public static string BytesExpression(List<string>? items)
+    public static string BytesExpression(this List<string>? items)
     {
         if (items is { Count: 1 })
         {

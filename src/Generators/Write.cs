@@ -5,6 +5,7 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Text;
 using Microsoft.CodeAnalysis;
+using MessagePackHelpers = Galveto.MessagePack.SourceGenerators.Generators.TupleMessagePackReadGenerator;
 
 namespace Galveto.MessagePack.SourceGenerators.Generators;
 
@@ -1304,7 +1305,7 @@ public readonly record struct Write(
                     var kv = typeInfo.Properties.Array[0];
                     // 1 | fixstr
                     writer.WriteLine(
-                        $"writer.Write([ global::Galveto.MessagePack.MessagePackTypes.FixMapFirst | 1, {MessagePackHelpers.FullBytesForString(kv.Key, out _)} ]);");
+                        $"writer.Write([ global::Galveto.MessagePack.MessagePackTypes.FixMapFirst | 1, {TypeInfoMessagePackWriteGenerator.FullBytesForString(kv.Key, out _)} ]);");
 
                     writer.WriteEmptyLine();
 
@@ -1328,7 +1329,7 @@ public readonly record struct Write(
                 // Each key's bytes, header included, are computed at generation time and emitted
                 // as a constant byte list.
                 writer.WriteLine(
-                    $"writer.Write([ {MessagePackHelpers.FullBytesForString(property.Key, out var _)} ]);");
+                    $"writer.Write([ {TypeInfoMessagePackWriteGenerator.FullBytesForString(property.Key, out var _)} ]);");
 
                 writer.WriteEmptyLine();
 
@@ -1576,7 +1577,7 @@ public readonly record struct Write(
                     var kv = typeInfo.Properties.Array[0];
                     // 1 | fixstr
                     writer.WriteLine(
-                        $"writer.Write([ global::Galveto.MessagePack.MessagePackTypes.FixMapFirst | 1, {MessagePackHelpers.FullBytesForString(kv.Key, out _)} ]);");
+                        $"writer.Write([ global::Galveto.MessagePack.MessagePackTypes.FixMapFirst | 1, {TypeInfoMessagePackWriteGenerator.FullBytesForString(kv.Key, out _)} ]);");
 
                     writer.WriteEmptyLine();
 
@@ -1598,7 +1599,7 @@ public readonly record struct Write(
                 writer.WriteEmptyLine();
 
                 writer.WriteLine(
-                    $"writer.Write([ {MessagePackHelpers.FullBytesForString(property.Key, out var _)} ]);");
+                    $"writer.Write([ {TypeInfoMessagePackWriteGenerator.FullBytesForString(property.Key, out var _)} ]);");
 
                 writer.WriteEmptyLine();
 

@@ -14,6 +14,11 @@ namespace Galveto.MessagePack.SourceGenerators.PropertyTrie
         int Index);
 
     /// <summary>
+    /// The node of a trie over names of one byte length: a branch or a leaf.
+    /// </summary>
+    public interface IPropertyTrieForLength;
+
+    /// <summary>
     /// Index is the byte position tested; each distinct byte there maps to a subtree.
     /// </summary>
     public readonly record struct PropertyTrieBranch(
