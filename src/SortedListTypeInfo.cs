@@ -1,9 +1,9 @@
 namespace Galveto.MessagePack.SourceGenerators;
 
 /// <summary>
-/// Only Element takes part in equality, so same-element sorted lists match.
+/// Key and Value both take part in equality, so same-pair sorted lists match.
 /// </summary>
-public sealed record SortedListTypeInfo(EquatableTypeSymbol Element) : ITypeInfo
+public sealed record SortedListTypeInfo(EquatableTypeSymbol Key, EquatableTypeSymbol Value) : ITypeInfo
 {
     public TResult Accept<TVisitor, TResult>(TVisitor visitor) where TVisitor : ITypeInfoVisitor<TResult> => visitor.VisitSortedList(this);
 }

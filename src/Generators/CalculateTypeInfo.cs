@@ -75,8 +75,10 @@ public readonly struct CalculateTypeInfo
 
     public bool TryGetFSharpResult(out FSharpResultTypeInfo typeInfo)
     {
-        typeInfo = null;
-        return false;
+        typeInfo = IsConstructedFrom("global::Microsoft.FSharp.Core.FSharpResult<T, TError>", out var typeArguments)
+            ? new FSharpResultTypeInfo(new(typeArguments[0]), new(typeArguments[1]))
+            : null;
+        return typeInfo is not null;
     }
 
     public bool TryGetFSharpUnit(out FSharpUnitTypeInfo typeInfo)
@@ -533,26 +535,34 @@ public readonly struct CalculateTypeInfo
 
     public bool TryGetImmutableQueue(out ImmutableQueueTypeInfo typeInfo)
     {
-        typeInfo = null;
-        return false;
+        typeInfo = IsConstructedFrom("global::System.Collections.Immutable.ImmutableQueue<T>", out var typeArguments)
+            ? new ImmutableQueueTypeInfo(new(typeArguments[0]))
+            : null;
+        return typeInfo is not null;
     }
 
     public bool TryGetImmutableSortedDictionary(out ImmutableSortedDictionaryTypeInfo typeInfo)
     {
-        typeInfo = null;
-        return false;
+        typeInfo = IsConstructedFrom("global::System.Collections.Immutable.ImmutableSortedDictionary<TKey, TValue>", out var typeArguments)
+            ? new ImmutableSortedDictionaryTypeInfo(new(typeArguments[0]), new(typeArguments[1]))
+            : null;
+        return typeInfo is not null;
     }
 
     public bool TryGetImmutableSortedSet(out ImmutableSortedSetTypeInfo typeInfo)
     {
-        typeInfo = null;
-        return false;
+        typeInfo = IsConstructedFrom("global::System.Collections.Immutable.ImmutableSortedSet<T>", out var typeArguments)
+            ? new ImmutableSortedSetTypeInfo(new(typeArguments[0]))
+            : null;
+        return typeInfo is not null;
     }
 
     public bool TryGetImmutableStack(out ImmutableStackTypeInfo typeInfo)
     {
-        typeInfo = null;
-        return false;
+        typeInfo = IsConstructedFrom("global::System.Collections.Immutable.ImmutableStack<T>", out var typeArguments)
+            ? new ImmutableStackTypeInfo(new(typeArguments[0]))
+            : null;
+        return typeInfo is not null;
     }
 
     public bool TryGetInterfaceCollection(out InterfaceCollectionTypeInfo typeInfo)
@@ -569,8 +579,10 @@ public readonly struct CalculateTypeInfo
 
     public bool TryGetInterfaceDictionary(out InterfaceDictionaryTypeInfo typeInfo)
     {
-        typeInfo = null;
-        return false;
+        typeInfo = IsConstructedFrom("global::System.Collections.Generic.IDictionary<TKey, TValue>", out var typeArguments)
+            ? new InterfaceDictionaryTypeInfo(new(typeArguments[0]), new(typeArguments[1]))
+            : null;
+        return typeInfo is not null;
     }
 
     public bool TryGetInterfaceEnumerable(out InterfaceEnumerableTypeInfo typeInfo)
@@ -587,8 +599,10 @@ public readonly struct CalculateTypeInfo
 
     public bool TryGetInterfaceImmutableDictionary(out InterfaceImmutableDictionaryTypeInfo typeInfo)
     {
-        typeInfo = null;
-        return false;
+        typeInfo = IsConstructedFrom("global::System.Collections.Immutable.IImmutableDictionary<TKey, TValue>", out var typeArguments)
+            ? new InterfaceImmutableDictionaryTypeInfo(new(typeArguments[0]), new(typeArguments[1]))
+            : null;
+        return typeInfo is not null;
     }
 
     public bool TryGetInterfaceImmutableList(out InterfaceImmutableListTypeInfo typeInfo)
@@ -606,8 +620,10 @@ public readonly struct CalculateTypeInfo
 
     public bool TryGetInterfaceImmutableQueue(out InterfaceImmutableQueueTypeInfo typeInfo)
     {
-        typeInfo = null;
-        return false;
+        typeInfo = IsConstructedFrom("global::System.Collections.Immutable.IImmutableQueue<T>", out var typeArguments)
+            ? new InterfaceImmutableQueueTypeInfo(new(typeArguments[0]))
+            : null;
+        return typeInfo is not null;
     }
 
     public bool TryGetInterfaceImmutableSet(out InterfaceImmutableSetTypeInfo typeInfo)
@@ -625,8 +641,10 @@ public readonly struct CalculateTypeInfo
 
     public bool TryGetInterfaceImmutableStack(out InterfaceImmutableStackTypeInfo typeInfo)
     {
-        typeInfo = null;
-        return false;
+        typeInfo = IsConstructedFrom("global::System.Collections.Immutable.IImmutableStack<T>", out var typeArguments)
+            ? new InterfaceImmutableStackTypeInfo(new(typeArguments[0]))
+            : null;
+        return typeInfo is not null;
     }
 
     public bool TryGetInterfaceList(out InterfaceListTypeInfo typeInfo)
@@ -655,8 +673,10 @@ public readonly struct CalculateTypeInfo
 
     public bool TryGetInterfaceReadOnlyDictionary(out InterfaceReadOnlyDictionaryTypeInfo typeInfo)
     {
-        typeInfo = null;
-        return false;
+        typeInfo = IsConstructedFrom("global::System.Collections.Generic.IReadOnlyDictionary<TKey, TValue>", out var typeArguments)
+            ? new InterfaceReadOnlyDictionaryTypeInfo(new(typeArguments[0]), new(typeArguments[1]))
+            : null;
+        return typeInfo is not null;
     }
 
     public bool TryGetInterfaceReadOnlyList(out InterfaceReadOnlyListTypeInfo typeInfo)
@@ -699,8 +719,10 @@ public readonly struct CalculateTypeInfo
 
     public bool TryGetKeyValuePair(out KeyValuePairTypeInfo typeInfo)
     {
-        typeInfo = null;
-        return false;
+        typeInfo = IsConstructedFrom("global::System.Collections.Generic.KeyValuePair<TKey, TValue>", out var typeArguments)
+            ? new KeyValuePairTypeInfo(new(typeArguments[0]), new(typeArguments[1]))
+            : null;
+        return typeInfo is not null;
     }
 
     public bool TryGetLinkedList(out LinkedListTypeInfo typeInfo)
@@ -731,20 +753,26 @@ public readonly struct CalculateTypeInfo
 
     public bool TryGetQueue(out QueueTypeInfo typeInfo)
     {
-        typeInfo = null;
-        return false;
+        typeInfo = IsConstructedFrom("global::System.Collections.Generic.Queue<T>", out var typeArguments)
+            ? new QueueTypeInfo(new(typeArguments[0]))
+            : null;
+        return typeInfo is not null;
     }
 
     public bool TryGetSortedDictionary(out SortedDictionaryTypeInfo typeInfo)
     {
-        typeInfo = null;
-        return false;
+        typeInfo = IsConstructedFrom("global::System.Collections.Generic.SortedDictionary<TKey, TValue>", out var typeArguments)
+            ? new SortedDictionaryTypeInfo(new(typeArguments[0]), new(typeArguments[1]))
+            : null;
+        return typeInfo is not null;
     }
 
     public bool TryGetSortedList(out SortedListTypeInfo typeInfo)
     {
-        typeInfo = null;
-        return false;
+        typeInfo = IsConstructedFrom("global::System.Collections.Generic.SortedList<TKey, TValue>", out var typeArguments)
+            ? new SortedListTypeInfo(new(typeArguments[0]), new(typeArguments[1]))
+            : null;
+        return typeInfo is not null;
     }
 
     public bool TryGetSortedSet(out SortedSetTypeInfo typeInfo)
@@ -762,8 +790,10 @@ public readonly struct CalculateTypeInfo
 
     public bool TryGetStack(out StackTypeInfo typeInfo)
     {
-        typeInfo = null;
-        return false;
+        typeInfo = IsConstructedFrom("global::System.Collections.Generic.Stack<T>", out var typeArguments)
+            ? new StackTypeInfo(new(typeArguments[0]))
+            : null;
+        return typeInfo is not null;
     }
 
     public bool TryGetClassStruct(out ClassStructTypeInfo typeInfo)
@@ -1142,10 +1172,36 @@ public readonly struct CalculateTypeInfo
             .ToImmutableArray();
     }
 
+    /// <summary>
+    /// Matches a constructed generic type by the fully qualified name of its definition, such as
+    /// "global::System.Collections.Generic.Queue&lt;T&gt;", and gives its type arguments.
+    /// </summary>
+    bool IsConstructedFrom(string originalDefinition, out ImmutableArray<ITypeSymbol> typeArguments)
+    {
+        if (TypeSymbol is INamedTypeSymbol { IsGenericType: true, OriginalDefinition: { } definition } namedTypeSymbol
+            && definition.FullyQualifiedName == originalDefinition)
+        {
+            typeArguments = namedTypeSymbol.TypeArguments;
+            return true;
+        }
+
+        typeArguments = default;
+        return false;
+    }
+
+    /// <summary>
+    /// A positional record: its primary constructor takes every public data member, in order.
+    /// </summary>
     public bool TryGetRecord(out RecordTypeInfo typeInfo)
     {
-        typeInfo = null;
-        return false;
+        typeInfo = TypeSymbol is INamedTypeSymbol { IsRecord: true } namedTypeSymbol
+            && namedTypeSymbol.InstanceConstructors.FirstOrDefault(IsPrimaryConstructor) is { } constructor
+            && IndexedPublicMembers(namedTypeSymbol).Count() == constructor.Parameters.Length
+            ? new RecordTypeInfo(new(ImmutableCollectionsMarshal.AsImmutableArray(constructor.Parameters
+                .Select(static parameter => new KeyValuePair<string, NestedTypeInfo>(parameter.Name, GetNestedType(parameter.Type)))
+                .ToArray())))
+            : null;
+        return typeInfo is not null;
     }
 
     public bool TryGetTuple(out TupleTypeInfo typeInfo)

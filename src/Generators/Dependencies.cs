@@ -221,25 +221,17 @@ public readonly record struct Dependencies(SemanticModel SemanticModel, UnitType
         return ImmutableHashSet.Create(new Unit(typeInfo.Element, UnitType));
     }
 
-    public ImmutableHashSet<Unit> VisitImmutableQueue(ImmutableQueueTypeInfo typeInfo)
-    {
-        return ImmutableHashSet<Unit>.Empty;
-    }
+    public ImmutableHashSet<Unit> VisitImmutableQueue(ImmutableQueueTypeInfo typeInfo) =>
+        VisitInterfaceEnumerable(new(typeInfo.Element));
 
-    public ImmutableHashSet<Unit> VisitImmutableSortedDictionary(ImmutableSortedDictionaryTypeInfo typeInfo)
-    {
-        return ImmutableHashSet<Unit>.Empty;
-    }
+    public ImmutableHashSet<Unit> VisitImmutableSortedDictionary(ImmutableSortedDictionaryTypeInfo typeInfo) =>
+        VisitFrozenDictionary(new(typeInfo.Key, typeInfo.Value));
 
-    public ImmutableHashSet<Unit> VisitImmutableSortedSet(ImmutableSortedSetTypeInfo typeInfo)
-    {
-        return ImmutableHashSet.Create(new Unit(typeInfo.Element, UnitType));
-    }
+    public ImmutableHashSet<Unit> VisitImmutableSortedSet(ImmutableSortedSetTypeInfo typeInfo) =>
+        VisitInterfaceEnumerable(new(typeInfo.Element));
 
-    public ImmutableHashSet<Unit> VisitImmutableStack(ImmutableStackTypeInfo typeInfo)
-    {
-        return ImmutableHashSet.Create(new Unit(typeInfo.Element, UnitType));
-    }
+    public ImmutableHashSet<Unit> VisitImmutableStack(ImmutableStackTypeInfo typeInfo) =>
+        VisitInterfaceEnumerable(new(typeInfo.Element));
 
     public ImmutableHashSet<Unit> VisitInterfaceCollection(InterfaceCollectionTypeInfo typeInfo)
     {
@@ -264,10 +256,8 @@ public readonly record struct Dependencies(SemanticModel SemanticModel, UnitType
         return listTypeSymbol.Construct(elementType);
     }
 
-    public ImmutableHashSet<Unit> VisitInterfaceDictionary(InterfaceDictionaryTypeInfo typeInfo)
-    {
-        return ImmutableHashSet.Create(new Unit(typeInfo.Key, UnitType), new Unit(typeInfo.Value, UnitType));
-    }
+    public ImmutableHashSet<Unit> VisitInterfaceDictionary(InterfaceDictionaryTypeInfo typeInfo) =>
+        VisitFrozenDictionary(new(typeInfo.Key, typeInfo.Value));
 
     public ImmutableHashSet<Unit> VisitInterfaceEnumerable(InterfaceEnumerableTypeInfo typeInfo)
     {
@@ -281,10 +271,8 @@ public readonly record struct Dependencies(SemanticModel SemanticModel, UnitType
         };
     }
 
-    public ImmutableHashSet<Unit> VisitInterfaceImmutableDictionary(InterfaceImmutableDictionaryTypeInfo typeInfo)
-    {
-        return ImmutableHashSet<Unit>.Empty;
-    }
+    public ImmutableHashSet<Unit> VisitInterfaceImmutableDictionary(InterfaceImmutableDictionaryTypeInfo typeInfo) =>
+        VisitFrozenDictionary(new(typeInfo.Key, typeInfo.Value));
 
     public ImmutableHashSet<Unit> VisitInterfaceImmutableList(InterfaceImmutableListTypeInfo typeInfo)
     {
@@ -311,10 +299,8 @@ public readonly record struct Dependencies(SemanticModel SemanticModel, UnitType
         return listTypeSymbol.Construct(elementType);
     }
 
-    public ImmutableHashSet<Unit> VisitInterfaceImmutableQueue(InterfaceImmutableQueueTypeInfo typeInfo)
-    {
-        return ImmutableHashSet<Unit>.Empty;
-    }
+    public ImmutableHashSet<Unit> VisitInterfaceImmutableQueue(InterfaceImmutableQueueTypeInfo typeInfo) =>
+        VisitInterfaceEnumerable(new(typeInfo.Element));
 
     public ImmutableHashSet<Unit> VisitInterfaceImmutableSet(InterfaceImmutableSetTypeInfo typeInfo)
     {
@@ -342,10 +328,8 @@ public readonly record struct Dependencies(SemanticModel SemanticModel, UnitType
         return hashSetTypeSymbol.Construct(elementType);
     }
 
-    public ImmutableHashSet<Unit> VisitInterfaceImmutableStack(InterfaceImmutableStackTypeInfo typeInfo)
-    {
-        return ImmutableHashSet<Unit>.Empty;
-    }
+    public ImmutableHashSet<Unit> VisitInterfaceImmutableStack(InterfaceImmutableStackTypeInfo typeInfo) =>
+        VisitInterfaceEnumerable(new(typeInfo.Element));
 
     public ImmutableHashSet<Unit> VisitInterfaceList(InterfaceListTypeInfo typeInfo)
     {
@@ -372,10 +356,8 @@ public readonly record struct Dependencies(SemanticModel SemanticModel, UnitType
         };
     }
 
-    public ImmutableHashSet<Unit> VisitInterfaceReadOnlyDictionary(InterfaceReadOnlyDictionaryTypeInfo typeInfo)
-    {
-        return ImmutableHashSet<Unit>.Empty;
-    }
+    public ImmutableHashSet<Unit> VisitInterfaceReadOnlyDictionary(InterfaceReadOnlyDictionaryTypeInfo typeInfo) =>
+        VisitFrozenDictionary(new(typeInfo.Key, typeInfo.Value));
 
     public ImmutableHashSet<Unit> VisitInterfaceReadOnlyList(InterfaceReadOnlyListTypeInfo typeInfo)
     {
@@ -430,30 +412,22 @@ public readonly record struct Dependencies(SemanticModel SemanticModel, UnitType
         return ImmutableHashSet.Create(new Unit(typeInfo.Element, UnitType));
     }
 
-    public ImmutableHashSet<Unit> VisitQueue(QueueTypeInfo typeInfo)
-    {
-        return ImmutableHashSet<Unit>.Empty;
-    }
+    public ImmutableHashSet<Unit> VisitQueue(QueueTypeInfo typeInfo) =>
+        VisitInterfaceEnumerable(new(typeInfo.Element));
 
-    public ImmutableHashSet<Unit> VisitSortedDictionary(SortedDictionaryTypeInfo typeInfo)
-    {
-        return ImmutableHashSet<Unit>.Empty;
-    }
+    public ImmutableHashSet<Unit> VisitSortedDictionary(SortedDictionaryTypeInfo typeInfo) =>
+        VisitFrozenDictionary(new(typeInfo.Key, typeInfo.Value));
 
-    public ImmutableHashSet<Unit> VisitSortedList(SortedListTypeInfo typeInfo)
-    {
-        return ImmutableHashSet<Unit>.Empty;
-    }
+    public ImmutableHashSet<Unit> VisitSortedList(SortedListTypeInfo typeInfo) =>
+        VisitFrozenDictionary(new(typeInfo.Key, typeInfo.Value));
 
     public ImmutableHashSet<Unit> VisitSortedSet(SortedSetTypeInfo typeInfo)
     {
         return ImmutableHashSet.Create(new Unit(typeInfo.Element, UnitType));
     }
 
-    public ImmutableHashSet<Unit> VisitStack(StackTypeInfo typeInfo)
-    {
-        return ImmutableHashSet<Unit>.Empty;
-    }
+    public ImmutableHashSet<Unit> VisitStack(StackTypeInfo typeInfo) =>
+        VisitInterfaceEnumerable(new(typeInfo.Element));
 
     public ImmutableHashSet<Unit> VisitUnknown(UnknownTypeInfo typeInfo)
     {

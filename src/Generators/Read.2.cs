@@ -5,36 +5,13 @@ namespace Galveto.MessagePack.SourceGenerators.Generators;
 
 public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>, IEquatable<Read>
 {
-    /// <summary>
-    /// Emits a read method whose body cannot compile, so a type that needs this collection kind
-    /// fails the build instead of deserializing wrongly at run time.
-    /// </summary>
-    public ValueTuple VisitImmutableSortedSet(ImmutableSortedSetTypeInfo typeInfo)
-    {
-        using var _ = WriteMethodAndIndentation();
-
-        writer.WriteLine("throw new global::System.NotImplementedException();");
-        writer.WriteEmptyLine();
-
-        // The #error directive is what stops compilation. The throw before it only gives the
-        // emitted method a body that never falls through without assigning value.
-        writer.WriteLine("#error Not implemented");
-
-        return default;
-    }
+    public ValueTuple VisitImmutableSortedSet(ImmutableSortedSetTypeInfo typeInfo) =>
+        ReadThrough($"{typeInfo.Element.FullyQualifiedName}[]", "global::System.Collections.Immutable.ImmutableSortedSet.Create(read)");
 
 
-    public ValueTuple VisitImmutableStack(ImmutableStackTypeInfo typeInfo)
-    {
-        using var _ = WriteMethodAndIndentation();
-
-        writer.WriteLine("throw new global::System.NotImplementedException();");
-        writer.WriteEmptyLine();
-
-        writer.WriteLine("#error Not implemented");
-
-        return default;
-    }
+    // A stack is written from its top down, so its items are pushed back in reverse.
+    public ValueTuple VisitImmutableStack(ImmutableStackTypeInfo typeInfo) =>
+        ReadThrough($"{typeInfo.Element.FullyQualifiedName}[]", "global::System.Collections.Immutable.ImmutableStack.CreateRange(global::System.Linq.Enumerable.Reverse(read))");
 
 
     /// <summary>
@@ -60,17 +37,8 @@ public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>, IEqua
     }
 
 
-    public ValueTuple VisitInterfaceDictionary(InterfaceDictionaryTypeInfo typeInfo)
-    {
-        using var _ = WriteMethodAndIndentation();
-
-        writer.WriteLine("throw new global::System.NotImplementedException();");
-        writer.WriteEmptyLine();
-
-        writer.WriteLine("#error Not implemented");
-
-        return default;
-    }
+    public ValueTuple VisitInterfaceDictionary(InterfaceDictionaryTypeInfo typeInfo) =>
+        ReadThrough($"global::System.Collections.Generic.Dictionary<{typeInfo.Key.FullyQualifiedName}, {typeInfo.Value.FullyQualifiedName}>", "read");
 
 
     public ValueTuple VisitInterfaceEnumerable(InterfaceEnumerableTypeInfo typeInfo)
@@ -90,17 +58,8 @@ public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>, IEqua
     }
 
 
-    public ValueTuple VisitInterfaceImmutableDictionary(InterfaceImmutableDictionaryTypeInfo typeInfo)
-    {
-        using var _ = WriteMethodAndIndentation();
-
-        writer.WriteLine("throw new global::System.NotImplementedException();");
-        writer.WriteEmptyLine();
-
-        writer.WriteLine("#error Not implemented");
-
-        return default;
-    }
+    public ValueTuple VisitInterfaceImmutableDictionary(InterfaceImmutableDictionaryTypeInfo typeInfo) =>
+        ReadThrough($"global::System.Collections.Generic.Dictionary<{typeInfo.Key.FullyQualifiedName}, {typeInfo.Value.FullyQualifiedName}>", "global::System.Collections.Immutable.ImmutableDictionary.ToImmutableDictionary(read)");
 
 
     public ValueTuple VisitInterfaceImmutableList(InterfaceImmutableListTypeInfo typeInfo)
@@ -118,17 +77,8 @@ public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>, IEqua
     }
 
 
-    public ValueTuple VisitInterfaceImmutableQueue(InterfaceImmutableQueueTypeInfo typeInfo)
-    {
-        using var _ = WriteMethodAndIndentation();
-
-        writer.WriteLine("throw new global::System.NotImplementedException();");
-        writer.WriteEmptyLine();
-
-        writer.WriteLine("#error Not implemented");
-
-        return default;
-    }
+    public ValueTuple VisitInterfaceImmutableQueue(InterfaceImmutableQueueTypeInfo typeInfo) =>
+        ReadThrough($"{typeInfo.Element.FullyQualifiedName}[]", "global::System.Collections.Immutable.ImmutableQueue.Create(read)");
 
 
     public ValueTuple VisitInterfaceImmutableSet(InterfaceImmutableSetTypeInfo typeInfo)
@@ -148,17 +98,8 @@ public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>, IEqua
     }
 
 
-    public ValueTuple VisitInterfaceImmutableStack(InterfaceImmutableStackTypeInfo typeInfo)
-    {
-        using var _ = WriteMethodAndIndentation();
-
-        writer.WriteLine("throw new global::System.NotImplementedException();");
-        writer.WriteEmptyLine();
-
-        writer.WriteLine("#error Not implemented");
-
-        return default;
-    }
+    public ValueTuple VisitInterfaceImmutableStack(InterfaceImmutableStackTypeInfo typeInfo) =>
+        ReadThrough($"{typeInfo.Element.FullyQualifiedName}[]", "global::System.Collections.Immutable.ImmutableStack.CreateRange(global::System.Linq.Enumerable.Reverse(read))");
 
 
     public ValueTuple VisitInterfaceList(InterfaceListTypeInfo typeInfo)
@@ -193,17 +134,8 @@ public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>, IEqua
     }
 
 
-    public ValueTuple VisitInterfaceReadOnlyDictionary(InterfaceReadOnlyDictionaryTypeInfo typeInfo)
-    {
-        using var _ = WriteMethodAndIndentation();
-
-        writer.WriteLine("throw new global::System.NotImplementedException();");
-        writer.WriteEmptyLine();
-
-        writer.WriteLine("#error Not implemented");
-
-        return default;
-    }
+    public ValueTuple VisitInterfaceReadOnlyDictionary(InterfaceReadOnlyDictionaryTypeInfo typeInfo) =>
+        ReadThrough($"global::System.Collections.Generic.Dictionary<{typeInfo.Key.FullyQualifiedName}, {typeInfo.Value.FullyQualifiedName}>", "read");
 
 
     public ValueTuple VisitInterfaceReadOnlyList(InterfaceReadOnlyListTypeInfo typeInfo)
@@ -257,10 +189,18 @@ public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>, IEqua
     {
         using var _ = WriteMethodAndIndentation();
 
-        writer.WriteLine("throw new global::System.NotImplementedException();");
+        writer.WriteLine("if (!reader.Match(global::Galveto.MessagePack.MessagePackTypes.FixArrayFirst | 2))");
+        using (writer.Indent("{", "}"))
+        {
+            writer.WriteLine("global::Galveto.MessagePack.MessagePackHelpersEnsure.ArrayLengthNonCanonical(ref reader, 2);");
+        }
         writer.WriteEmptyLine();
 
-        writer.WriteLine("#error Not implemented");
+        writer.WriteLine($"Read(ref reader, out {typeInfo.Key.FullyQualifiedName} itemKey);");
+        writer.WriteLine($"Read(ref reader, out {typeInfo.Value.FullyQualifiedName} itemValue);");
+        writer.WriteEmptyLine();
+
+        writer.WriteLine($"value = new {type.FullyQualifiedName}(itemKey, itemValue);");
 
         return default;
     }
@@ -373,43 +313,16 @@ public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>, IEqua
     }
 
 
-    public ValueTuple VisitQueue(QueueTypeInfo typeInfo)
-    {
-        using var _ = WriteMethodAndIndentation();
-
-        writer.WriteLine("throw new global::System.NotImplementedException();");
-        writer.WriteEmptyLine();
-
-        writer.WriteLine("#error Not implemented");
-
-        return default;
-    }
+    public ValueTuple VisitQueue(QueueTypeInfo typeInfo) =>
+        ReadThrough($"{typeInfo.Element.FullyQualifiedName}[]", $"new {type.FullyQualifiedName}(read)");
 
 
-    public ValueTuple VisitSortedDictionary(SortedDictionaryTypeInfo typeInfo)
-    {
-        using var _ = WriteMethodAndIndentation();
-
-        writer.WriteLine("throw new global::System.NotImplementedException();");
-        writer.WriteEmptyLine();
-
-        writer.WriteLine("#error Not implemented");
-
-        return default;
-    }
+    public ValueTuple VisitSortedDictionary(SortedDictionaryTypeInfo typeInfo) =>
+        ReadThrough($"global::System.Collections.Generic.Dictionary<{typeInfo.Key.FullyQualifiedName}, {typeInfo.Value.FullyQualifiedName}>", $"new {type.FullyQualifiedName}(read)");
 
 
-    public ValueTuple VisitSortedList(SortedListTypeInfo typeInfo)
-    {
-        using var _ = WriteMethodAndIndentation();
-
-        writer.WriteLine("throw new global::System.NotImplementedException();");
-        writer.WriteEmptyLine();
-
-        writer.WriteLine("#error Not implemented");
-
-        return default;
-    }
+    public ValueTuple VisitSortedList(SortedListTypeInfo typeInfo) =>
+        ReadThrough($"global::System.Collections.Generic.Dictionary<{typeInfo.Key.FullyQualifiedName}, {typeInfo.Value.FullyQualifiedName}>", $"new {type.FullyQualifiedName}(read)");
 
 
     public ValueTuple VisitSortedSet(SortedSetTypeInfo typeInfo)
@@ -457,14 +370,25 @@ public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>, IEqua
     }
 
 
-    public ValueTuple VisitStack(StackTypeInfo typeInfo)
+    // A stack is written from its top down, so its items are pushed back in reverse.
+    public ValueTuple VisitStack(StackTypeInfo typeInfo) =>
+        ReadThrough($"{typeInfo.Element.FullyQualifiedName}[]", $"new {type.FullyQualifiedName}(global::System.Linq.Enumerable.Reverse(read))");
+
+
+    /// <summary>
+    /// Emits a read of the collection as readType, held in a local named read, whose elements
+    /// valueExpression then hands to the target type.
+    /// </summary>
+    private ValueTuple ReadThrough(string readType, string valueExpression)
     {
+        WriteAggressiveInliningHint();
+
         using var _ = WriteMethodAndIndentation();
 
-        writer.WriteLine("throw new global::System.NotImplementedException();");
+        writer.WriteLine($"Read(ref reader, out {readType} read);");
         writer.WriteEmptyLine();
 
-        writer.WriteLine("#error Not implemented");
+        writer.WriteLine($"value = {valueExpression};");
 
         return default;
     }

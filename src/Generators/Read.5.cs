@@ -622,7 +622,7 @@ public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>
             if (typeInfo.IsValueTuple)
             {
                 // Value tuple elements are fields, so they are read straight into value.ItemN.
-                // Item numbering starts at 1, hence i + 1.
+                // Item numbering starts at 1, hence i + 1; the eighth element is the nested Rest.
                 writer.WriteLine($"value = default({type.FullyQualifiedName});");
                 writer.WriteEmptyLine();
 
@@ -630,7 +630,7 @@ public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>
                 {
                     var item = items[i];
 
-                    writer.WriteLine($"Read(ref reader, out value.Item{i + 1});");
+                    writer.WriteLine($"Read(ref reader, out value.{(i == 7 ? "Rest" : $"Item{i + 1}")});");
                 }
             }
             else

@@ -477,26 +477,10 @@ namespace Galveto.MessagePack.SourceGenerators.Generators
             return default;
         }
 
-        public ValueTuple VisitImmutableQueue(ImmutableQueueTypeInfo typeInfo)
-        {
-            using var _ = WriteMethodAndIndentation();
+        public ValueTuple VisitImmutableQueue(ImmutableQueueTypeInfo typeInfo) =>
+            ReadThrough($"{typeInfo.Element.FullyQualifiedName}[]", "global::System.Collections.Immutable.ImmutableQueue.Create(read)");
 
-            writer.WriteLine("throw new global::System.NotImplementedException();");
-            writer.WriteEmptyLine();
-            writer.WriteLine("#error Not implemented");
-
-            return default;
-        }
-
-        public ValueTuple VisitImmutableSortedDictionary(ImmutableSortedDictionaryTypeInfo typeInfo)
-        {
-            using var _ = WriteMethodAndIndentation();
-
-            writer.WriteLine("throw new global::System.NotImplementedException();");
-            writer.WriteEmptyLine();
-            writer.WriteLine("#error Not implemented");
-
-            return default;
-        }
+        public ValueTuple VisitImmutableSortedDictionary(ImmutableSortedDictionaryTypeInfo typeInfo) =>
+            ReadThrough($"global::System.Collections.Generic.Dictionary<{typeInfo.Key.FullyQualifiedName}, {typeInfo.Value.FullyQualifiedName}>", "global::System.Collections.Immutable.ImmutableSortedDictionary.ToImmutableSortedDictionary(read)");
     }
 }

@@ -806,61 +806,17 @@ public readonly record struct Write(
         return default;
     }
 
-    public ValueTuple VisitImmutableQueue(ImmutableQueueTypeInfo typeInfo)
-    {
-        using (WriteMethodAndIndentation())
-        {
-            writer.WriteLine("throw new global::System.NotImplementedException();");
+    public ValueTuple VisitImmutableQueue(ImmutableQueueTypeInfo typeInfo) =>
+        VisitInterfaceEnumerable(new(typeInfo.Element));
 
-            writer.WriteEmptyLine();
+    public ValueTuple VisitImmutableSortedDictionary(ImmutableSortedDictionaryTypeInfo typeInfo) =>
+        VisitDictionary(new(typeInfo.Key, typeInfo.Value));
 
-            writer.WriteLine("#error Not implemented");
-        }
+    public ValueTuple VisitImmutableSortedSet(ImmutableSortedSetTypeInfo typeInfo) =>
+        VisitHashSet(new(typeInfo.Element));
 
-        return default;
-    }
-
-    public ValueTuple VisitImmutableSortedDictionary(ImmutableSortedDictionaryTypeInfo typeInfo)
-    {
-        using (WriteMethodAndIndentation())
-        {
-            writer.WriteLine("throw new global::System.NotImplementedException();");
-
-            writer.WriteEmptyLine();
-
-            writer.WriteLine("#error Not implemented");
-        }
-
-        return default;
-    }
-
-    public ValueTuple VisitImmutableSortedSet(ImmutableSortedSetTypeInfo typeInfo)
-    {
-        using (WriteMethodAndIndentation())
-        {
-            writer.WriteLine("throw new global::System.NotImplementedException();");
-
-            writer.WriteEmptyLine();
-
-            writer.WriteLine("#error Not implemented");
-        }
-
-        return default;
-    }
-
-    public ValueTuple VisitImmutableStack(ImmutableStackTypeInfo typeInfo)
-    {
-        using (WriteMethodAndIndentation())
-        {
-            writer.WriteLine("throw new global::System.NotImplementedException();");
-
-            writer.WriteEmptyLine();
-
-            writer.WriteLine("#error Not implemented");
-        }
-
-        return default;
-    }
+    public ValueTuple VisitImmutableStack(ImmutableStackTypeInfo typeInfo) =>
+        VisitInterfaceEnumerable(new(typeInfo.Element));
 
     public ValueTuple VisitInterfaceCollection(InterfaceCollectionTypeInfo typeInfo)
     {
@@ -876,19 +832,8 @@ public readonly record struct Write(
         return default;
     }
 
-    public ValueTuple VisitInterfaceDictionary(InterfaceDictionaryTypeInfo typeInfo)
-    {
-        using (WriteMethodAndIndentation())
-        {
-            writer.WriteLine("throw new global::System.NotImplementedException();");
-
-            writer.WriteEmptyLine();
-
-            writer.WriteLine("#error Not implemented");
-        }
-
-        return default;
-    }
+    public ValueTuple VisitInterfaceDictionary(InterfaceDictionaryTypeInfo typeInfo) =>
+        VisitDictionary(new(typeInfo.Key, typeInfo.Value));
 
     public ValueTuple VisitInterfaceEnumerable(InterfaceEnumerableTypeInfo typeInfo)
     {
@@ -964,19 +909,8 @@ public readonly record struct Write(
         return default;
     }
 
-    public ValueTuple VisitInterfaceImmutableDictionary(InterfaceImmutableDictionaryTypeInfo typeInfo)
-    {
-        using (WriteMethodAndIndentation())
-        {
-            writer.WriteLine("throw new global::System.NotImplementedException();");
-
-            writer.WriteEmptyLine();
-
-            writer.WriteLine("#error Not implemented");
-        }
-
-        return default;
-    }
+    public ValueTuple VisitInterfaceImmutableDictionary(InterfaceImmutableDictionaryTypeInfo typeInfo) =>
+        VisitDictionary(new(typeInfo.Key, typeInfo.Value));
 
     public ValueTuple VisitInterfaceImmutableList(InterfaceImmutableListTypeInfo typeInfo)
     {
@@ -992,19 +926,8 @@ public readonly record struct Write(
         return default;
     }
 
-    public ValueTuple VisitInterfaceImmutableQueue(InterfaceImmutableQueueTypeInfo typeInfo)
-    {
-        using (WriteMethodAndIndentation())
-        {
-            writer.WriteLine("throw new global::System.NotImplementedException();");
-
-            writer.WriteEmptyLine();
-
-            writer.WriteLine("#error Not implemented");
-        }
-
-        return default;
-    }
+    public ValueTuple VisitInterfaceImmutableQueue(InterfaceImmutableQueueTypeInfo typeInfo) =>
+        VisitInterfaceEnumerable(new(typeInfo.Element));
 
     public ValueTuple VisitInterfaceImmutableSet(InterfaceImmutableSetTypeInfo typeInfo)
     {
@@ -1020,19 +943,8 @@ public readonly record struct Write(
         return default;
     }
 
-    public ValueTuple VisitInterfaceImmutableStack(InterfaceImmutableStackTypeInfo typeInfo)
-    {
-        using (WriteMethodAndIndentation())
-        {
-            writer.WriteLine("throw new global::System.NotImplementedException();");
-
-            writer.WriteEmptyLine();
-
-            writer.WriteLine("#error Not implemented");
-        }
-
-        return default;
-    }
+    public ValueTuple VisitInterfaceImmutableStack(InterfaceImmutableStackTypeInfo typeInfo) =>
+        VisitInterfaceEnumerable(new(typeInfo.Element));
 
     public ValueTuple VisitInterfaceList(InterfaceListTypeInfo typeInfo)
     {
@@ -1062,19 +974,8 @@ public readonly record struct Write(
         return default;
     }
 
-    public ValueTuple VisitInterfaceReadOnlyDictionary(InterfaceReadOnlyDictionaryTypeInfo typeInfo)
-    {
-        using (WriteMethodAndIndentation())
-        {
-            writer.WriteLine("throw new global::System.NotImplementedException();");
-
-            writer.WriteEmptyLine();
-
-            writer.WriteLine("#error Not implemented");
-        }
-
-        return default;
-    }
+    public ValueTuple VisitInterfaceReadOnlyDictionary(InterfaceReadOnlyDictionaryTypeInfo typeInfo) =>
+        VisitDictionary(new(typeInfo.Key, typeInfo.Value));
 
     public ValueTuple VisitInterfaceReadOnlyList(InterfaceReadOnlyListTypeInfo typeInfo)
     {
@@ -1122,11 +1023,13 @@ public readonly record struct Write(
     {
         using (WriteMethodAndIndentation())
         {
-            writer.WriteLine("throw new global::System.NotImplementedException();");
+            // A pair is written as a 2-element array, the key and then the value.
+            writer.WriteLine("writer.WriteFixArray(2);");
 
             writer.WriteEmptyLine();
 
-            writer.WriteLine("#error Not implemented");
+            writer.WriteLine("Write(value.Key, ref writer);");
+            writer.WriteLine("Write(value.Value, ref writer);");
         }
 
         return default;
@@ -1206,47 +1109,14 @@ public readonly record struct Write(
         return default;
     }
 
-    public ValueTuple VisitQueue(QueueTypeInfo typeInfo)
-    {
-        using (WriteMethodAndIndentation())
-        {
-            writer.WriteLine("throw new global::System.NotImplementedException();");
+    public ValueTuple VisitQueue(QueueTypeInfo typeInfo) =>
+        VisitHashSet(new(typeInfo.Element));
 
-            writer.WriteEmptyLine();
+    public ValueTuple VisitSortedDictionary(SortedDictionaryTypeInfo typeInfo) =>
+        VisitDictionary(new(typeInfo.Key, typeInfo.Value));
 
-            writer.WriteLine("#error Not implemented");
-        }
-
-        return default;
-    }
-
-    public ValueTuple VisitSortedDictionary(SortedDictionaryTypeInfo typeInfo)
-    {
-        using (WriteMethodAndIndentation())
-        {
-            writer.WriteLine("throw new global::System.NotImplementedException();");
-
-            writer.WriteEmptyLine();
-
-            writer.WriteLine("#error Not implemented");
-        }
-
-        return default;
-    }
-
-    public ValueTuple VisitSortedList(SortedListTypeInfo typeInfo)
-    {
-        using (WriteMethodAndIndentation())
-        {
-            writer.WriteLine("throw new global::System.NotImplementedException();");
-
-            writer.WriteEmptyLine();
-
-            writer.WriteLine("#error Not implemented");
-        }
-
-        return default;
-    }
+    public ValueTuple VisitSortedList(SortedListTypeInfo typeInfo) =>
+        VisitDictionary(new(typeInfo.Key, typeInfo.Value));
 
     public ValueTuple VisitSortedSet(SortedSetTypeInfo typeInfo)
     {
@@ -1262,19 +1132,8 @@ public readonly record struct Write(
         return default;
     }
 
-    public ValueTuple VisitStack(StackTypeInfo typeInfo)
-    {
-        using (WriteMethodAndIndentation())
-        {
-            writer.WriteLine("throw new global::System.NotImplementedException();");
-
-            writer.WriteEmptyLine();
-
-            writer.WriteLine("#error Not implemented");
-        }
-
-        return default;
-    }
+    public ValueTuple VisitStack(StackTypeInfo typeInfo) =>
+        VisitHashSet(new(typeInfo.Element));
 
     public ValueTuple VisitClassStruct(ClassStructTypeInfo typeInfo)
     {
@@ -1639,8 +1498,8 @@ public readonly record struct Write(
                 var item = typeInfo.Items.Array[i];
 
                 // Item names are 1-based, as Item1, Item2 and so on, matching the Tuple and
-                // ValueTuple members.
-                writer.WriteLine($"Write(value.Item{i + 1}, ref writer);");
+                // ValueTuple members; the eighth element is the nested Rest.
+                writer.WriteLine($"Write(value.{(i == 7 ? "Rest" : $"Item{i + 1}")}, ref writer);");
             }
         }
 
