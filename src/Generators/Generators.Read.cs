@@ -220,9 +220,28 @@ namespace Galveto.MessagePack.SourceGenerators.Generators
         {
             using (WriteMethodAndIndentation())
             {
-                writer.WriteLine("throw new global::System.NotImplementedException();");
+                writer.WriteLine("if (!reader.Match(global::Galveto.MessagePack.MessagePackTypes.FixArrayFirst | 2))");
+                using (writer.Indent("{", "}"))
+                {
+                    writer.WriteLine("global::Galveto.MessagePack.MessagePackHelpersEnsure.ArrayLengthNonCanonical(ref reader, 2);");
+                }
                 writer.WriteEmptyLine();
-                writer.WriteLine("#error Not implemented");
+                writer.WriteLine($"if (reader.Match([ {TypeInfoMessagePackWriteGenerator.FullBytesForString("Ok", out _)} ]))");
+                using (writer.Indent("{", "}"))
+                {
+                    writer.WriteLine($"Read(ref reader, out {typeInfo.Ok.FullyQualifiedName} ok);");
+                    writer.WriteLine($"value = {type.FullyQualifiedName}.NewOk(ok);");
+                    writer.WriteLine("return;");
+                }
+                writer.WriteEmptyLine();
+                writer.WriteLine($"if (!reader.Match([ {TypeInfoMessagePackWriteGenerator.FullBytesForString("Error", out _)} ]))");
+                using (writer.Indent("{", "}"))
+                {
+                    writer.WriteLine("throw new();");
+                }
+                writer.WriteEmptyLine();
+                writer.WriteLine($"Read(ref reader, out {typeInfo.Error.FullyQualifiedName} error);");
+                writer.WriteLine($"value = {type.FullyQualifiedName}.NewError(error);");
             }
 
             return default;

@@ -201,11 +201,23 @@ public readonly record struct Write(
     {
         using (WriteMethodAndIndentation())
         {
-            writer.WriteLine("throw new global::System.NotImplementedException();");
+            // A result is written as its union case is: [case name, value].
+            writer.WriteLine("writer.WriteFixArray(2);");
 
             writer.WriteEmptyLine();
 
-            writer.WriteLine("#error Not implemented");
+            writer.WriteLine("if (value.IsOk)");
+            using (writer.Indent("{", "}"))
+            {
+                writer.WriteLine($"writer.Write([ {TypeInfoMessagePackWriteGenerator.FullBytesForString("Ok", out _)} ]);");
+                writer.WriteLine("Write(value.ResultValue, ref writer);");
+                writer.WriteLine("return;");
+            }
+
+            writer.WriteEmptyLine();
+
+            writer.WriteLine($"writer.Write([ {TypeInfoMessagePackWriteGenerator.FullBytesForString("Error", out _)} ]);");
+            writer.WriteLine("Write(value.ErrorValue, ref writer);");
         }
 
         return default;
