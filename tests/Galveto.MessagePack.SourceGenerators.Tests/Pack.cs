@@ -25,6 +25,20 @@ internal static class Pack
         return value;
     }
 
+    public static byte[] ObjectWrite<TSerializer>(object? value, Type type) where TSerializer : IMessagePackObjectWrite
+    {
+        var buffer = new ArrayBufferWriter<byte>();
+        var writer = new MessagePackBinaryWriter(buffer);
+        TSerializer.ObjectWrite(value, type, ref writer);
+        return buffer.WrittenSpan.ToArray();
+    }
+
+    public static object? ObjectRead<TSerializer>(byte[] bytes, Type type) where TSerializer : IMessagePackObjectRead
+    {
+        var reader = new MessagePackBinaryReader(new ReadOnlySequence<byte>(bytes));
+        return TSerializer.ObjectRead(ref reader, type);
+    }
+
     public static T RoundTrip<TSerializer, T>(T value) where TSerializer : IMessagePackRead<T>, IMessagePackWrite<T> =>
         Read<TSerializer, T>(Write<TSerializer, T>(value));
 
