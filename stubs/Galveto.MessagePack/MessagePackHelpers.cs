@@ -83,12 +83,13 @@ public static class MessagePackHelpersRead
 
 /// <summary>
 /// Called when the shortest header of the expected length did not match: accepts a longer header
-/// of that same length, and throws on anything else.
+/// of that same length, and throws on anything else. A short (fix) header can then only carry
+/// another length, so the Larger readers, which reject it, serve here.
 /// </summary>
 public static class MessagePackHelpersEnsure
 {
     public static void ArrayLengthNonCanonical(ref MessagePackBinaryReader reader, int length) =>
-        Ensure(ArrayLength(ref reader), length, "array");
+        Ensure(MessagePackHelpersRead.LargerArrayLength(ref reader, reader.ReadByte()), length, "array");
 
     public static void Array16LengthNonCanonical(ref MessagePackBinaryReader reader, int length) =>
         ArrayLengthNonCanonical(ref reader, length);
@@ -97,13 +98,13 @@ public static class MessagePackHelpersEnsure
         ArrayLengthNonCanonical(ref reader, length);
 
     public static void MapLengthNonCanonical(ref MessagePackBinaryReader reader, int length) =>
-        Ensure(MapLength(ref reader), length, "map");
+        Ensure(MessagePackHelpersRead.LargerMapLength(ref reader, reader.ReadByte()), length, "map");
 
     public static void Map16LengthNonCanonical(ref MessagePackBinaryReader reader, int length) =>
         MapLengthNonCanonical(ref reader, length);
 
     public static void StrLengthNonCanonical(ref MessagePackBinaryReader reader, int length) =>
-        Ensure(StrLength(ref reader), length, "str");
+        Ensure(MessagePackHelpersRead.LargerStrLength(ref reader, reader.ReadByte()), length, "str");
 
     public static void Str8LengthNonCanonical(ref MessagePackBinaryReader reader, int length) =>
         StrLengthNonCanonical(ref reader, length);
@@ -125,30 +126,6 @@ public static class MessagePackHelpersEnsure
             _ => throw MessagePackHelpersThrow.Unexpected(type, "bin"),
         };
         Ensure(actual, length, "bin");
-    }
-
-    private static long ArrayLength(ref MessagePackBinaryReader reader)
-    {
-        var type = reader.ReadByte();
-        return (type & MessagePackTypes.FixArrayTypeMask) == MessagePackTypes.FixArrayFirst
-            ? type & MessagePackTypes.FixArrayValueMask
-            : MessagePackHelpersRead.LargerArrayLength(ref reader, type);
-    }
-
-    private static long MapLength(ref MessagePackBinaryReader reader)
-    {
-        var type = reader.ReadByte();
-        return (type & MessagePackTypes.FixMapTypeMask) == MessagePackTypes.FixMapFirst
-            ? type & MessagePackTypes.FixMapValueMask
-            : MessagePackHelpersRead.LargerMapLength(ref reader, type);
-    }
-
-    private static long StrLength(ref MessagePackBinaryReader reader)
-    {
-        var type = reader.ReadByte();
-        return (type & MessagePackTypes.FixStrTypeMask) == MessagePackTypes.FixStrFirst
-            ? type & MessagePackTypes.FixStrValueMask
-            : MessagePackHelpersRead.LargerStrLength(ref reader, type);
     }
 
     private static void Ensure(long actual, int expected, string kind)
