@@ -15,10 +15,7 @@ public enum MessagePackUnitType
 }
 
 [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, AllowMultiple = true)]
-public sealed class MessagePackGeneratedAttribute<T>(MessagePackUnitType unitType) : Attribute
-{
-    public MessagePackUnitType UnitType { get; } = unitType;
-}
+public sealed class MessagePackGeneratedAttribute<T>(MessagePackUnitType unitType) : Attribute;
 
 public interface IMessagePackRead<T>
 {
