@@ -39,6 +39,11 @@ public sealed class Generator :
 		SymbolDisplayFormat.FullyQualifiedFormat
 		.WithGlobalNamespaceStyle(SymbolDisplayGlobalNamespaceStyle.Omitted);
 
+	private static readonly SymbolDisplayFormat NameWithTypeParametersDisplayFormat =
+		new(
+			genericsOptions: SymbolDisplayGenericsOptions.IncludeTypeParameters,
+			miscellaneousOptions: SymbolDisplayMiscellaneousOptions.EscapeKeywordIdentifiers);
+
 	private static KeyValuePair CalculateProposedUnits(
 		GeneratorAttributeSyntaxContext context)
 	{
@@ -269,7 +274,7 @@ public sealed class Generator :
 		var typeSymbol = pair.Key.TypeSymbol;
 		WriteTargetFile(typeSymbol, pair.Value, writer);
 		context.AddSource(
-			typeSymbol.ToDisplayString(FullyWithoutGlobalDisplayFormat) + ".g",
+			typeSymbol.ToDisplayString(FullyWithoutGlobalDisplayFormat).Replace('<', '{').Replace('>', '}') + ".g",
 			SourceText.From(textWriter.ToString(), Encoding.UTF8));
 	}
 
@@ -281,6 +286,25 @@ public sealed class Generator :
 		WriteTargetFileHeader(
 			typeSymbol,
 			writer);
+		// A nested target is declared inside partial declarations of its containing types,
+		// outermost first; they are closed before the file-local mappings.
+		var containingIndentations = new Stack<Indentation>();
+		var containingTypes = new Stack<INamedTypeSymbol>();
+		for (var containingType = typeSymbol.ContainingType; containingType is not null; containingType = containingType.ContainingType)
+		{
+			containingTypes.Push(containingType);
+		}
+		foreach (var containingType in containingTypes)
+		{
+			var containingTypeKind = containingType.TypeKind switch
+			{
+				TypeKind.Struct => "struct",
+				TypeKind.Interface => "interface",
+				_ => "class",
+			};
+			writer.WriteLine("partial " + (containingType.IsRecord ? "record " : "") + containingTypeKind + " " + containingType.ToDisplayString(NameWithTypeParametersDisplayFormat));
+			containingIndentations.Push(writer.Indent("{", "}"));
+		}
 		WriteTargetFileTypeHeader(
 			typeSymbol,
 			value,
@@ -321,6 +345,11 @@ public sealed class Generator :
 				writer);
 		}
 
+		while (containingIndentations.Count > 0)
+		{
+			containingIndentations.Pop().Dispose();
+		}
+
 		WriteTargetObjectMappings(
 			typeSymbol,
 			value,
@@ -359,7 +388,7 @@ public sealed class Generator :
 			TypeKind.Struct => "struct",
 			_ => throw new Exception("Unsupported type kind."),
 		};
-		writer.Write("partial " + typeKind + " " + typeSymbol.Name);
+		writer.Write("partial " + typeKind + " " + typeSymbol.ToDisplayString(NameWithTypeParametersDisplayFormat));
 		using var units = value
 			.TouchedUnits
 			.Dictionary
@@ -435,7 +464,7 @@ public sealed class Generator :
 		{
 			// ObjectRead dispatches through the file-local table keyed by runtime Type. A type
 			// with no read mapping throws.
-			writer.WriteLine("if (!ObjectMappings.ReadMappings.TryGetValue(type, out var objectRead))");
+			writer.WriteLine($"if (!ObjectMappings<{typeSymbol.ToDisplayString(NameWithTypeParametersDisplayFormat)}>.ReadMappings.TryGetValue(type, out var objectRead))");
 			using (_ = writer.Indent("{", "}"))
 			{
 				writer.WriteLine("throw new();");
@@ -449,7 +478,7 @@ public sealed class Generator :
 		writer.WriteLine("public static void ObjectWrite(object? value, global::System.Type type, ref global::Galveto.MessagePack.MessagePackBinaryWriter writer)");
 		using (_ = writer.Indent("{", "}"))
 		{
-			writer.WriteLine("if (!ObjectMappings.WriteMappings.TryGetValue(type, out var objectWrite))");
+			writer.WriteLine($"if (!ObjectMappings<{typeSymbol.ToDisplayString(NameWithTypeParametersDisplayFormat)}>.WriteMappings.TryGetValue(type, out var objectWrite))");
 			using (_ = writer.Indent("{", "}"))
 			{
 				writer.WriteLine("throw new global::System.NotSupportedException();");
@@ -515,10 +544,15 @@ public sealed class Generator :
 		writer.WriteLine("file delegate void ObjectWrite(object? value, ref global::Galveto.MessagePack.MessagePackBinaryWriter writer);");
 		writer.WriteEmptyLine();
 		writer.WriteEmptyLine();
-		writer.WriteLine("file static class ObjectMappings");
+		// The target comes in as TTarget, so the mappings reach a generic or nested private target
+		// through the unit interfaces that it implements.
+		var constraints = string.Join(", ", value.TouchedUnits.Dictionary.Keys
+			.OrderBy(unit => unit)
+			.Select(unit => $"global::Galveto.MessagePack.IMessagePack{unit.Type}<{unit.TypeSymbol.FullyQualifiedName}>"));
+		writer.WriteLine("file static class ObjectMappings<TTarget>" + (constraints.Length > 0 ? " where TTarget : " + constraints : ""));
 		using (_ = writer.Indent("{", "}"))
 		{
-			var targetTypeName = typeSymbol.FullyQualifiedName;
+			var targetTypeName = "TTarget";
 			writer.WriteLine("public static readonly global::System.Collections.Frozen.FrozenDictionary<global::System.Type, ObjectRead> ReadMappings =");
 			using (_ = writer.Indent())
 			{

@@ -35,6 +35,14 @@ public partial class Custom
     public static partial void Read(ref MessagePackBinaryReader reader, out Celsius value);
 }
 
+public partial class Outer<TOuter>
+{
+    [MessagePackGenerated<Leaf>(MessagePackUnitType.Read | MessagePackUnitType.Write)]
+    private partial class Nested<TInner> where TInner : struct;
+
+    public static object? ReadThroughNested(Leaf leaf) => Pack.ObjectRead<Nested<int>>(Pack.Write<Nested<int>, Leaf>(leaf), typeof(Leaf));
+}
+
 public class PipelineTests
 {
     private static readonly Tree Sample = new() { Name = "oak", Leaves = [new() { Level = Level.High }, new()] };
@@ -65,6 +73,12 @@ public class PipelineTests
 
         Assert.ThrowsAny<Exception>(() => Pack.ObjectWrite<Closure>(Guid.Empty, typeof(Guid)));
         Assert.ThrowsAny<Exception>(() => Pack.ObjectRead<Closure>(bytes, typeof(Guid)));
+    }
+
+    [Fact]
+    public void NestedAndGenericTargetsAreCompleted()
+    {
+        Assert.Equal(Level.High, Assert.IsType<Leaf>(Outer<string>.ReadThroughNested(new Leaf { Level = Level.High })).Level);
     }
 
     [Fact]
