@@ -399,7 +399,7 @@ public sealed class Generator :
 			Unit unit,
 			IndentedTextWriter writer)
 		{
-			writer.Write($"global::Galveto.MessagePack.IMessagePack{unit.Type}<{unit.TypeSymbol.FullyQualifiedName}>");
+			writer.Write(UnitInterfaceName(unit));
 		}
 		// The object read and write interfaces are added only when at least one typed unit
 		// interface is declared. A type with no touched units gets a bare partial header.
@@ -424,6 +424,11 @@ public sealed class Generator :
 			writer.WriteEmptyLine();
 		}
 	}
+
+	// The interface that a unit's generated Read or Write implements, named in the type header
+	// and in the constraints of the object mappings.
+	private static string UnitInterfaceName(Unit unit) =>
+		$"global::Galveto.MessagePack.IMessagePack{unit.Type}<{unit.TypeSymbol.FullyQualifiedName}>";
 
 	private static void WriteUnit(
 		Unit unit,
@@ -548,7 +553,7 @@ public sealed class Generator :
 		// through the unit interfaces that it implements.
 		var constraints = string.Join(", ", value.TouchedUnits.Dictionary.Keys
 			.OrderBy(unit => unit)
-			.Select(unit => $"global::Galveto.MessagePack.IMessagePack{unit.Type}<{unit.TypeSymbol.FullyQualifiedName}>"));
+			.Select(UnitInterfaceName));
 		writer.WriteLine("file static class ObjectMappings<TTarget>" + (constraints.Length > 0 ? " where TTarget : " + constraints : ""));
 		using (_ = writer.Indent("{", "}"))
 		{
