@@ -6,7 +6,7 @@ using System.Collections.Immutable;
 using System.Linq;
 using Galveto.MessagePack.SourceGenerators.PropertyTrie;
 
-using static Galveto.MessagePack.SourceGenerators.Generators.MapMessagePackWriteGenerator;
+using static Galveto.MessagePack.SourceGenerators.Generators.MessagePackConstantEncoding;
 
 namespace Galveto.MessagePack.SourceGenerators.Generators;
 

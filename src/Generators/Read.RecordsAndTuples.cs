@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using Galveto.MessagePack.SourceGenerators.PropertyTrie;
-using g = Galveto.MessagePack.SourceGenerators.Generators.MapMessagePackWriteGenerator;
+using static Galveto.MessagePack.SourceGenerators.Generators.MessagePackConstantEncoding;
 
 namespace Galveto.MessagePack.SourceGenerators.Generators;
 
@@ -114,7 +114,7 @@ public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>
 
             // The exact header bytes for a map of this length. A single-byte header is matched as
             // a scalar and a longer one as a byte list.
-            var headerBytes = g.BytesOfFullMapHeader(properties.Length, out var headerBytesLength);
+            var headerBytes = BytesOfFullMapHeader(properties.Length, out var headerBytesLength);
 
             if (headerBytesLength == 1)
             {
@@ -171,7 +171,7 @@ public readonly partial record struct Read : ITypeInfoVisitor<ValueTuple>
                 for (var index = 0; index < properties.Length; index++)
                 {
                     var (name, propertyType) = properties[index];
-                    var nameBytes = g.BytesOfFullString(name, out var nameBytesLength);
+                    var nameBytes = BytesOfFullString(name, out var nameBytesLength);
 
                     writer.WriteLine($"if (!reader.Match([ {nameBytes} ]))");
 

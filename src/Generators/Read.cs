@@ -226,7 +226,7 @@ namespace Galveto.MessagePack.SourceGenerators.Generators
                     writer.WriteLine("global::Galveto.MessagePack.MessagePackHelpersEnsure.ArrayLengthNonCanonical(ref reader, 2);");
                 }
                 writer.WriteEmptyLine();
-                writer.WriteLine($"if (reader.Match([ {TypeInfoMessagePackWriteGenerator.FullBytesForString("Ok", out _)} ]))");
+                writer.WriteLine($"if (reader.Match([ {MessagePackHelpers.FullBytesForString("Ok", out _)} ]))");
                 using (writer.Indent("{", "}"))
                 {
                     writer.WriteLine($"Read(ref reader, out {typeInfo.Ok.FullyQualifiedName} ok);");
@@ -234,7 +234,7 @@ namespace Galveto.MessagePack.SourceGenerators.Generators
                     writer.WriteLine("return;");
                 }
                 writer.WriteEmptyLine();
-                writer.WriteLine($"if (!reader.Match([ {TypeInfoMessagePackWriteGenerator.FullBytesForString("Error", out _)} ]))");
+                writer.WriteLine($"if (!reader.Match([ {MessagePackHelpers.FullBytesForString("Error", out _)} ]))");
                 using (writer.Indent("{", "}"))
                 {
                     writer.WriteLine("throw new();");

@@ -5,7 +5,7 @@ using System.Linq;
 namespace Galveto.MessagePack.SourceGenerators.Generators;
 
 /// <summary>
-/// Holds the same helpers as TupleMessagePackReadGenerator, and the output is identical for the
+/// Holds the same helpers as MessagePackHelpers, and the output is identical for the
 /// same input.
 /// </summary>
 internal static class TupleMessagePackWriteGenerator

@@ -6,7 +6,7 @@ namespace Galveto.MessagePack.SourceGenerators.Generators;
 internal static class TypeInfoMessagePackWriteGenerator2
 {
     /// <summary>
-    /// Gives the same output as TypeInfoMessagePackWriteGenerator.FullBytesForString for the same
+    /// Gives the same output as MessagePackHelpers.FullBytesForString for the same
     /// input.
     /// </summary>
     public static string FullBytesForString(string str, out int byteCount)

@@ -5,7 +5,6 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Text;
 using Microsoft.CodeAnalysis;
-using MessagePackHelpers = Galveto.MessagePack.SourceGenerators.Generators.TupleMessagePackReadGenerator;
 
 namespace Galveto.MessagePack.SourceGenerators.Generators;
 
@@ -209,14 +208,14 @@ public readonly record struct Write(
             writer.WriteLine("if (value.IsOk)");
             using (writer.Indent("{", "}"))
             {
-                writer.WriteLine($"writer.Write([ {TypeInfoMessagePackWriteGenerator.FullBytesForString("Ok", out _)} ]);");
+                writer.WriteLine($"writer.Write([ {MessagePackHelpers.FullBytesForString("Ok", out _)} ]);");
                 writer.WriteLine("Write(value.ResultValue, ref writer);");
                 writer.WriteLine("return;");
             }
 
             writer.WriteEmptyLine();
 
-            writer.WriteLine($"writer.Write([ {TypeInfoMessagePackWriteGenerator.FullBytesForString("Error", out _)} ]);");
+            writer.WriteLine($"writer.Write([ {MessagePackHelpers.FullBytesForString("Error", out _)} ]);");
             writer.WriteLine("Write(value.ErrorValue, ref writer);");
         }
 
@@ -1176,7 +1175,7 @@ public readonly record struct Write(
                     var kv = typeInfo.Properties.Array[0];
                     // 1 | fixstr
                     writer.WriteLine(
-                        $"writer.Write([ global::Galveto.MessagePack.MessagePackTypes.FixMapFirst | 1, {TypeInfoMessagePackWriteGenerator.FullBytesForString(kv.Key, out _)} ]);");
+                        $"writer.Write([ global::Galveto.MessagePack.MessagePackTypes.FixMapFirst | 1, {MessagePackHelpers.FullBytesForString(kv.Key, out _)} ]);");
 
                     writer.WriteEmptyLine();
 
@@ -1200,7 +1199,7 @@ public readonly record struct Write(
                 // Each key's bytes, header included, are computed at generation time and emitted
                 // as a constant byte list.
                 writer.WriteLine(
-                    $"writer.Write([ {TypeInfoMessagePackWriteGenerator.FullBytesForString(property.Key, out var _)} ]);");
+                    $"writer.Write([ {MessagePackHelpers.FullBytesForString(property.Key, out var _)} ]);");
 
                 writer.WriteEmptyLine();
 
@@ -1448,7 +1447,7 @@ public readonly record struct Write(
                     var kv = typeInfo.Properties.Array[0];
                     // 1 | fixstr
                     writer.WriteLine(
-                        $"writer.Write([ global::Galveto.MessagePack.MessagePackTypes.FixMapFirst | 1, {TypeInfoMessagePackWriteGenerator.FullBytesForString(kv.Key, out _)} ]);");
+                        $"writer.Write([ global::Galveto.MessagePack.MessagePackTypes.FixMapFirst | 1, {MessagePackHelpers.FullBytesForString(kv.Key, out _)} ]);");
 
                     writer.WriteEmptyLine();
 
@@ -1470,7 +1469,7 @@ public readonly record struct Write(
                 writer.WriteEmptyLine();
 
                 writer.WriteLine(
-                    $"writer.Write([ {TypeInfoMessagePackWriteGenerator.FullBytesForString(property.Key, out var _)} ]);");
+                    $"writer.Write([ {MessagePackHelpers.FullBytesForString(property.Key, out var _)} ]);");
 
                 writer.WriteEmptyLine();
 

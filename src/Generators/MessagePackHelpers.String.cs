@@ -4,7 +4,7 @@ using System.Text;
 
 namespace Galveto.MessagePack.SourceGenerators.Generators;
 
-internal static class TypeInfoMessagePackWriteGenerator
+internal static partial class MessagePackHelpers
 {
     /// <summary>
     /// Produces the complete string encoding: the header chosen by UTF-8 byte count, then each byte

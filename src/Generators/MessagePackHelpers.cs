@@ -8,7 +8,7 @@ namespace Galveto.MessagePack.SourceGenerators.Generators;
 /// Appends each header or payload byte as its own source-text item; callers join the items with
 /// BytesExpression.
 /// </summary>
-internal static class TupleMessagePackReadGenerator
+internal static partial class MessagePackHelpers
 {
     /// <summary>
     /// Adds the two big-endian bytes as separate items, e.g. 258 adds "0x01" and "0x02".

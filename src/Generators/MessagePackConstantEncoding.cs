@@ -5,7 +5,7 @@ using System.Text;
 
 namespace Galveto.MessagePack.SourceGenerators.Generators;
 
-internal static class MapMessagePackWriteGenerator
+internal static class MessagePackConstantEncoding
 {
     /// <summary>
     /// Returns the two big-endian bytes of the value as comma-separated hex literals, e.g. 300
