@@ -945,12 +945,12 @@ public readonly struct CalculateTypeInfo
 
             while (foundMatchingMemberSetsEnumerator.MoveNext())
             {
-                var ms = foundMatchingMemberSetsEnumerator.Current;
+                var memberSet = foundMatchingMemberSetsEnumerator.Current;
 
-                var length = ms.UsedMembers.Length + ms.UnUsedMembers.Length;
+                var length = memberSet.UsedMembers.Length + memberSet.UnUsedMembers.Length;
                 if (length > longestLength)
                 {
-                    foundMatchingMemberSet = ms;
+                    foundMatchingMemberSet = memberSet;
                     longestLength = length;
                 }
             }
@@ -1515,11 +1515,11 @@ public readonly struct CalculateTypeInfo
                 taggedName =>
             {
                 (int tag, string caseName) = taggedName;
-                var cases1 = typeSymbol.GetTypeMembers(taggedName.Item2);
-                ImmutableArray<KeyValuePair<string, NestedTypeInfo>> fields1 = cases1.Length == 1 && cases1[0] is { } nestedType
-                    ? FieldsOfType(nestedType, taggedName.Item1)
+                var caseTypes = typeSymbol.GetTypeMembers(caseName);
+                ImmutableArray<KeyValuePair<string, NestedTypeInfo>> caseFields = caseTypes.Length == 1 && caseTypes[0] is { } nestedType
+                    ? FieldsOfType(nestedType, tag)
                     : ImmutableArray<KeyValuePair<string, NestedTypeInfo>>.Empty;
-                return new FSharpUnionTypeInfo.Case(tag, caseName, new EquatableArray<KeyValuePair<string, NestedTypeInfo>>(fields1));
+                return new FSharpUnionTypeInfo.Case(tag, caseName, new EquatableArray<KeyValuePair<string, NestedTypeInfo>>(caseFields));
             });
 
         // AsImmutableArray wraps the array that ToArray just produced, so the union cases are not

@@ -126,8 +126,7 @@ internal static partial class MessagePackHelpers
     {
         if (items is { Count: 1 })
         {
-            var item = items[0];
-            return item;
+            return items[0];
         }
 
         return "[ " + string.Join(", ", items) + " ]";

@@ -124,8 +124,7 @@ internal static class TupleMessagePackWriteGenerator
     {
         if (items is { Count: 1 })
         {
-            var item = items[0];
-            return item;
+            return items[0];
         }
 
         return "[ " + string.Join(", ", items) + " ]";
