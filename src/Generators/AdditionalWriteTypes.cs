@@ -115,9 +115,8 @@ namespace Galveto.MessagePack.SourceGenerators.Generators
             var fullyQualifiedName = TypeSymbol.FullyQualifiedName;
             // The result is a set, so two cases with the same name would collapse into one entry
             // and the order of cases is not kept. Callers must not rely on order or on the count
-            // matching the number of cases. The list is read again through typeInfo.Cases rather
-            // than the local cases, which refers to the same value.
-            return typeInfo.Cases.Array
+            // matching the number of cases.
+            return cases.Array
                 .Where(@case => @case.Fields.Array.Length > 0)
                 .Select(@case => fullyQualifiedName + "." + @case.Name)
                 .ToImmutableHashSet();
